@@ -18,22 +18,54 @@ for i in $(seq 60); do
 done
 passed=0
 failed=0
-# check NAME COMMAND...: a check passes when the command succeeds
+# check NAME: records the status of the command just run
 check() {
-	local name=$1
-	shift
-	if "$@"; then
-		passed=$((passed + 1)); echo "ok - $name"
+	if [ $? -eq 0 ]; then
+		passed=$((passed + 1)); echo "ok - $1"
 	else
-		failed=$((failed + 1)); echo "FAIL - $name"
+		failed=$((failed + 1)); echo "FAIL - $1"
 	fi
 }
 has() { grep -qF -- "$2" <<<"$1"; }
 # the name as the pages encode it in download links
 encoded() { printf %s "$1" | base64 | sed 's/+/%2b/g; s|/|%2f|g; s/=/%3d/g'; }
+href() { printf 'href="download.aspx?filename=%s" target="_blank">%s</a>' "$(encoded "$1")" "$1"; }
+# post URL HTML OPTION ARGS...: posts a page's form back as a browser does, with the __VIEWSTATE and
+# __EVENTVALIDATION of HTML (OPTION: --form-string for multipart, else --data-urlencode), and ARGS for curl
+post() {
+	local url=$1 html=$2 option=$3 field args=()
+	shift 3
+	for field in __VIEWSTATE __EVENTVALIDATION; do
+		args+=("$option" "$field=$(grep -o "id=\"$field\" value=\"[^\"]*" <<<"$html" | cut -d'"' -f4)")
+	done
+	curl -s "$base/$url" "${args[@]}" "$@"
+}
+cd "$work"
+head -c 300000 /dev/urandom > "big file.bin"
+printf 'first file\n' > a.txt
+printf 'second file, longer\n' > b.txt
 
 page=$(curl -s "$base/download.aspx?filename=$(encoded missing.txt)")
-check "download.aspx: a name that isn't there answers the handler's error" has "$page" "Error : "
+has "$page" "Error : "; check "download.aspx: a name that isn't there answers the handler's error"
+
+page=$(post SingleUpload.aspx "$(curl -s "$base/SingleUpload.aspx")" --form-string -F "file1=@big file.bin" \
+	--form-string "box_descript=a big one" --form-string btn_upload=Upload)
+has "$page" "<a $(href "big file.bin")&nbsp;[300,000&nbsp;Bytes]<br><strong>Dscription:</strong>&nbsp;&nbsp;a big one" &&
+	cmp -s "big file.bin" "$upload/big file.bin"
+check "SingleUpload: saves the file and links it with its size and description"
+page=$(post SingleUpload.aspx "$(curl -s "$base/SingleUpload.aspx")" --form-string -F 'file1=@/dev/null;filename=""' \
+	--form-string "box_descript=none" --form-string btn_upload=Upload)
+has "$page" 'name="btn_upload"' && ! has "$page" 'class="entry"'; check "SingleUpload: no file chosen, no result"
+
+form=$(curl -s "$base/MultipleUpload.aspx")
+id=$(grep -o "ProgressBar.aspx?UploadID=[0-9a-f]*" <<<"$form" | head -1 | cut -d= -f2)
+page=$(post "MultipleUpload.aspx?UploadID=$id" "$form" --form-string -F file1=@a.txt -F 'file1=@/dev/null;filename=""' \
+	-F file1=@b.txt --form-string "box_descript=two files" --form-string btn_upload=Upload)
+has "$page" "<ul><li><a $(href a.txt)&nbsp;[11&nbsp;Bytes]</li><li><a $(href b.txt)&nbsp;[20&nbsp;Bytes]</li></ul></div><p><strong>Description:</strong>&nbsp;two files</p>" &&
+	cmp -s a.txt "$upload/a.txt" && cmp -s b.txt "$upload/b.txt"
+check "MultipleUpload: saves the chosen files and lists each with its size, and the description"
+page=$(post MultipleUpload.aspx "$form" --form-string -F file1=@a.txt --form-string btn_upload=Upload)
+has "$page" "Please enter a description."; check "MultipleUpload: an empty description shows the validator's message"
 
 echo "$passed passed, $failed failed"
 [ $failed -eq 0 ]
