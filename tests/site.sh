@@ -27,6 +27,7 @@ check() {
 	fi
 }
 has() { grep -qF -- "$2" <<<"$1"; }
+tag() { grep -o "<input[^>]*name=\"$2\"[^>]*>" <<<"$1"; }
 # the name as the pages encode it in download links
 encoded() { printf %s "$1" | base64 | sed 's/+/%2b/g; s|/|%2f|g; s/=/%3d/g'; }
 href() { printf 'href="download.aspx?filename=%s" target="_blank">%s</a>' "$(encoded "$1")" "$1"; }
@@ -59,6 +60,9 @@ has "$page" 'name="btn_upload"' && ! has "$page" 'class="entry"'; check "SingleU
 
 form=$(curl -s "$base/MultipleUpload.aspx")
 id=$(grep -o "ProgressBar.aspx?UploadID=[0-9a-f]*" <<<"$form" | head -1 | cut -d= -f2)
+page=$(curl -s -i "$base/ProgressBar.aspx?UploadID=$id")
+[ -n "$id" ] && has "$page" $'Refresh: 3\r' && has "$page" '<span id="txt_progressinfo">Pending</span>'
+check "ProgressBar: the Upload button's UploadID is pending"
 page=$(post "MultipleUpload.aspx?UploadID=$id" "$form" --form-string -F file1=@a.txt -F 'file1=@/dev/null;filename=""' \
 	-F file1=@b.txt --form-string "box_descript=two files" --form-string btn_upload=Upload)
 has "$page" "<ul><li><a $(href a.txt)&nbsp;[11&nbsp;Bytes]</li><li><a $(href b.txt)&nbsp;[20&nbsp;Bytes]</li></ul></div><p><strong>Description:</strong>&nbsp;two files</p>" &&
@@ -66,6 +70,18 @@ has "$page" "<ul><li><a $(href a.txt)&nbsp;[11&nbsp;Bytes]</li><li><a $(href b.t
 check "MultipleUpload: saves the chosen files and lists each with its size, and the description"
 page=$(post MultipleUpload.aspx "$form" --form-string -F file1=@a.txt --form-string btn_upload=Upload)
 has "$page" "Please enter a description."; check "MultipleUpload: an empty description shows the validator's message"
+
+page=$(curl -s "$base/ProgressBar.aspx?UploadID=$id")
+has "$page" "2 file(s) uploaded successfully!" && grep -Eq 'txt_speed">[0-9.]+ (Bytes|KB|MB|GB)/Sec<' <<<"$page" &&
+	has "$page" "width:100%" && ! tag "$page" btn_ok | grep -q disabled
+check "ProgressBar: the upload completed, with its speed and OK enabled"
+has "$(curl -s "$base/ProgressBar.aspx?UploadID=unknown")" "<script>window.opener=self;window.close();</script>"
+check "ProgressBar: an unknown UploadID closes the window"
+id=$(grep -o "ProgressBar.aspx?UploadID=[0-9a-f]*" <<<"$(curl -s "$base/MultipleUpload.aspx")" | head -1 | cut -d= -f2)
+page=$(post "ProgressBar.aspx?UploadID=$id" "$(curl -s "$base/ProgressBar.aspx?UploadID=$id")" --data-urlencode \
+	--data-urlencode btn_cancle=Cancel)
+tag "$page" btn_cancle | grep -q disabled && has "$(curl -s "$base/ProgressBar.aspx?UploadID=$id")" "window.close();</script>"
+check "ProgressBar: Cancel disables itself and forgets the upload"
 
 echo "$passed passed, $failed failed"
 [ $failed -eq 0 ]
