@@ -357,7 +357,7 @@ namespace AspnetUploadDemo
 				string uploadFilename=Path.GetFileName(QueryFilename.DecryptFilename(request["filename"]));
 
 				//open the upload file
-				string filename=Path.Combine(HttpContext.Current.Server.MapPath("."), "Upload\\"+uploadFilename);
+				string filename=Path.Combine(HttpContext.Current.Server.MapPath("."), Path.Combine("Upload",uploadFilename));
 				os=new System.IO.FileStream(filename,System.IO.FileMode.Open, System.IO.FileAccess.Read, 
 					System.IO.FileShare.Read);
 				//send the header and file to client

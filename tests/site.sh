@@ -83,5 +83,21 @@ page=$(post "ProgressBar.aspx?UploadID=$id" "$(curl -s "$base/ProgressBar.aspx?U
 tag "$page" btn_cancle | grep -q disabled && has "$(curl -s "$base/ProgressBar.aspx?UploadID=$id")" "window.close();</script>"
 check "ProgressBar: Cancel disables itself and forgets the upload"
 
+list=$(curl -s "$base/FileList.aspx")
+has "$list" "$(href a.txt)" && has "$list" "$(href b.txt)" && has "$list" "$(href "big file.bin")" &&
+	has "$list" "[300,000&nbsp;Bytes]" && has "$list" "[20&nbsp;Bytes]"
+check "FileList: lists the uploaded files with their sizes and download links"
+target=$(grep -o "delete file &quot;b.txt&quot;[^>]*__doPostBack(&#39;[^&]*" <<<"$list" | sed 's/.*(&#39;//')
+page=$(post FileList.aspx "$list" --data-urlencode --data-urlencode "__EVENTTARGET=$target" --data-urlencode "__EVENTARGUMENT=")
+[ -n "$target" ] && [ ! -e "$upload/b.txt" ] && ! has "$page" "$(href b.txt)" && [ -e "$upload/a.txt" ] && has "$page" "$(href a.txt)"
+check "FileList: Delete removes that file from the folder and the list, and no other"
+
+curl -s -D headers -o got "$base/download.aspx?filename=$(encoded "big file.bin")"
+cmp -s got "big file.bin" && grep -q "^Content-Disposition: attachment" headers
+check "download.aspx: sends the file's bytes as an attachment"
+curl -s -D headers -o got -H "Range: bytes=6-" "$base/download.aspx?filename=$(encoded a.txt)"
+grep -q "^HTTP/1.1 206" headers && grep -q "^Content-Range: bytes 6-10/11" headers && tail -c +7 a.txt | cmp -s - got
+check "download.aspx: resumes from a Range"
+
 echo "$passed passed, $failed failed"
 [ $failed -eq 0 ]
