@@ -154,8 +154,6 @@ namespace Bestcomy.Web.Controls.Upload
 		{
 			get
 			{
-				if(record.Status==UploadStatusEnum.Pending)
-					return 0;
 				DateTime end=record.Status==UploadStatusEnum.Completed?record.End:DateTime.Now;
 				double seconds=(end-record.Start).TotalSeconds;
 				return seconds>0?record.Received/seconds:0;
