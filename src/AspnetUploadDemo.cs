@@ -72,7 +72,7 @@ namespace AspnetUploadDemo
 					//generate the download link
 					strScript.Append("<li>");
 					string encryptfilename=QueryFilename.EncryptFilename(Path.GetFileName(down.FileName));
-					strScript.Append("<a href=\"download.aspx?filename="+encryptfilename+"\" target=\"_blank\">"+Path.GetFileName(down.FileName) +"</a>&nbsp;");
+					strScript.Append("<a href=\"download.aspx?filename="+encryptfilename+"\" target=\"_blank\">"+HttpUtility.HtmlEncode(Path.GetFileName(down.FileName)) +"</a>&nbsp;");
 					strScript.Append("["+down.ContentLength.ToString("###,###")+"&nbsp;Bytes]</li>");
 
 				}
@@ -82,7 +82,7 @@ namespace AspnetUploadDemo
 			{
 				strScript.Insert(0,"<div class=\"entry\"><h2>File(s) uploaded</h2><ul>");
 				strScript.Append("</ul></div>");
-				strScript.Append("<p><strong>Description:</strong>&nbsp;"+box_descript.Text+"</p>");
+				strScript.Append("<p><strong>Description:</strong>&nbsp;"+HttpUtility.HtmlEncode(box_descript.Text)+"</p>");
 				txt.Text=strScript.ToString();
 			}
 		}
@@ -144,9 +144,9 @@ namespace AspnetUploadDemo
 				strScript.Append("<strong>File Uploaded:</strong>&nbsp;&nbsp;");
 				string encryptfilename=QueryFilename.EncryptFilename(Path.GetFileName(down.FileName));
 
-				strScript.Append("<a href=\"download.aspx?filename="+encryptfilename+"\" target=\"_blank\">"+Path.GetFileName(down.FileName) +"</a>&nbsp;");
+				strScript.Append("<a href=\"download.aspx?filename="+encryptfilename+"\" target=\"_blank\">"+HttpUtility.HtmlEncode(Path.GetFileName(down.FileName)) +"</a>&nbsp;");
 				strScript.Append("["+down.ContentLength.ToString("###,###")+"&nbsp;Bytes]<br>");
-				strScript.Append("<strong>Dscription:</strong>&nbsp;&nbsp;"+box_descript.Text+"<br><br>");
+				strScript.Append("<strong>Dscription:</strong>&nbsp;&nbsp;"+HttpUtility.HtmlEncode(box_descript.Text)+"<br><br>");
 				strScript.Append("</div>");
 				txt.Text=strScript.ToString();
 			}
@@ -320,7 +320,7 @@ namespace AspnetUploadDemo
 				lb_download.NavigateUrl="download.aspx?filename="+encryptfilename;
 
 				LinkButton lb_delete=(LinkButton) e.Item.FindControl("btn_delete");
-				lb_delete.Attributes.Add("onclick","javascript:return window.confirm('Sure to delete file \""+dr["filename"].ToString()+"\" ');");
+				lb_delete.Attributes.Add("onclick","javascript:return window.confirm('Sure to delete file \""+HttpUtility.JavaScriptStringEncode(dr["filename"].ToString())+"\" ');");
 		
 			}
 		}
@@ -364,24 +364,28 @@ namespace AspnetUploadDemo
 				response.Clear();
 				long sendLen=os.Length;
 				long startPos=0;
+				long endPos=sendLen-1;
 				if(request.Headers["Range"]!=null)
 				{
 					response.StatusCode=206;
-					startPos=long.Parse(request.Headers["Range"].Replace("bytes=","").Replace("-","")); 
+					string[] range=request.Headers["Range"].Replace("bytes=","").Split('-');
+					startPos=long.Parse(range[0]);
+					if(range[1]!="")
+						endPos=Math.Min(long.Parse(range[1]),endPos);
 				}
-				if(startPos!=0)
-					response.AddHeader("Content-Range","bytes " + startPos.ToString() + "-" +(sendLen-1).ToString() + "/" + sendLen.ToString());
-				response.AddHeader("Content-Length", (sendLen - startPos).ToString());
+				if(response.StatusCode==206)
+					response.AddHeader("Content-Range","bytes " + startPos.ToString() + "-" +endPos.ToString() + "/" + sendLen.ToString());
+				response.AddHeader("Content-Length", (endPos + 1 - startPos).ToString());
 				response.ContentType = "application/octet-stream";
 				response.AddHeader("Content-Disposition", "attachment; filename="
 					+ HttpUtility.UrlEncode(System.Text.Encoding.GetEncoding(65001).GetBytes(uploadFilename)));
 				os.Position=startPos;
-				sendLen-=startPos;
+				sendLen=endPos + 1 - startPos;
 				while(sendLen>0) 
 				{
 					if (response.IsClientConnected) 
 					{
-						int readLen=os.Read(buffer, 0, 10240);
+						int readLen=os.Read(buffer, 0, (int)Math.Min(10240,sendLen));
 						response.OutputStream.Write(buffer,0,readLen);
 						response.Flush();
 						//Erase the buffer

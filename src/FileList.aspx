@@ -7,7 +7,7 @@
 	<asp:DataList id="UploadFileList" runat="server">
 		<ItemTemplate>
 			<%# Eval("Index") %>.
-			<asp:HyperLink id="link" runat="server" Target="_blank" Text='<%# Eval("FileName") %>'/>
+			<asp:HyperLink id="link" runat="server" Target="_blank" Text='<%# HttpUtility.HtmlEncode(Eval("FileName")) %>'/>
 			[<%# Eval("Size") %>&nbsp;Bytes] <%# Eval("Date") %>
 			<asp:LinkButton id="btn_delete" runat="server" CommandName="delete" Text="Delete"/>
 		</ItemTemplate>
