@@ -372,9 +372,8 @@ namespace AspnetUploadDemo
 					startPos=long.Parse(range[0]);
 					if(range[1]!="")
 						endPos=Math.Min(long.Parse(range[1]),endPos);
-				}
-				if(response.StatusCode==206)
 					response.AddHeader("Content-Range","bytes " + startPos.ToString() + "-" +endPos.ToString() + "/" + sendLen.ToString());
+				}
 				response.AddHeader("Content-Length", (endPos + 1 - startPos).ToString());
 				response.ContentType = "application/octet-stream";
 				response.AddHeader("Content-Disposition", "attachment; filename="
