@@ -377,14 +377,14 @@ namespace AspnetUploadDemo
 				response.AddHeader("Content-Length", (endPos + 1 - startPos).ToString());
 				response.ContentType = "application/octet-stream";
 				response.AddHeader("Content-Disposition", "attachment; filename="
-					+ HttpUtility.UrlEncode(System.Text.Encoding.GetEncoding(65001).GetBytes(uploadFilename)));
+					+ HttpUtility.UrlEncode(System.Text.Encoding.UTF8.GetBytes(uploadFilename)));
 				os.Position=startPos;
 				sendLen=endPos + 1 - startPos;
 				while(sendLen>0) 
 				{
 					if (response.IsClientConnected) 
 					{
-						int readLen=os.Read(buffer, 0, (int)Math.Min(10240,sendLen));
+						int readLen=os.Read(buffer, 0, (int)Math.Min(buffer.Length,sendLen));
 						response.OutputStream.Write(buffer,0,readLen);
 						response.Flush();
 						//Erase the buffer
