@@ -374,12 +374,12 @@ namespace AspnetUploadDemo
 						endPos=Math.Min(long.Parse(range[1]),endPos);
 					response.AddHeader("Content-Range","bytes " + startPos.ToString() + "-" +endPos.ToString() + "/" + sendLen.ToString());
 				}
-				response.AddHeader("Content-Length", (endPos + 1 - startPos).ToString());
+				sendLen=endPos + 1 - startPos;
+				response.AddHeader("Content-Length", sendLen.ToString());
 				response.ContentType = "application/octet-stream";
 				response.AddHeader("Content-Disposition", "attachment; filename="
 					+ HttpUtility.UrlEncode(System.Text.Encoding.UTF8.GetBytes(uploadFilename)));
 				os.Position=startPos;
-				sendLen=endPos + 1 - startPos;
 				while(sendLen>0) 
 				{
 					if (response.IsClientConnected) 
